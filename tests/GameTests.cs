@@ -1,0 +1,248 @@
+using System.Linq;
+using System.Reflection;
+using UnityEngine;
+using Xunit;
+
+/// <summary>
+/// One test for each job of the game, as a player meets it.
+/// </summary>
+public class JobTests {
+    [Fact]
+    public void MainMenuPlaysMusicReturnOpensTheGameThroughLoadingEscapeQuits() {
+        Play.Scene(0);
+        Assert.Contains("♪ menu theme", Play.Text);
+        Engine.Type("Escape");
+        Assert.True(Play.Until(() => Engine.quit, frames: 3));
+
+        Play.Scene(0);
+        Engine.Type("return");
+        Assert.True(Play.Until(() => Play.Game != null, frames: 5));
+        Assert.True(Play.Text.IndexOf("== scene 1 ==") < Play.Text.IndexOf("== scene 2 =="));
+    }
+
+    [Fact]
+    public void LoadingScreenLandsInTheSceneAskedForWithTimeRunningAgain() {
+        Play.Scene(2);
+        Time.timeScale = 0f;
+        LoadingScreenManager.LoadScene(0);
+        Assert.True(Play.Until(() => Object.FindObjectOfType<MainMenu>() != null, frames: 5));
+        Assert.Contains("Loading: ...", Play.Text);
+        Assert.Equal(1f, Time.timeScale);
+    }
+
+    [Fact]
+    public void TurnsPassWithMealsDayAndNightShotsAndTheTutorialTalks() {
+        Play.Scene(2);
+        GameManager game = Play.Game;
+        Color morning = game.background.color;
+        Assert.True(Play.Until(() => game.currentFood == 12));
+        Assert.Contains("Stars > night", Play.Text);
+        Assert.Contains("Stars > day", Play.Text);
+        Assert.NotEqual(morning, game.background.color);
+        Assert.Matches("♪ (shot|burst of fire)", Play.Text);
+        Assert.Contains("Line: We walk by day and rest by night.", Play.Text);
+        Assert.Contains("Line: Strangers will ask to join us.", Play.Text);
+    }
+
+    [Fact]
+    public void StrangersAcceptedJoinRefusedWalkOffAndTheTenthEndsTheRoad() {
+        Play.Scene(2);
+        GameManager game = Play.Game;
+        Dialog[] chosen = game.chosenDialogs.ToArray();
+        Dialog Shown() => chosen.First(d => d.person.fullName == Object.FindObjectOfType<DialogManager>().nameText.text);
+
+        Assert.True(Play.Until(() => Play.Asking));
+        Dialog joining = Shown();
+        Play.Type("Accept");
+        Assert.Contains(joining.person, game.persons);
+        Assert.Same(game.muvuca, joining.transform.parent);
+        Assert.Equal((3 + joining.refugees).ToString(), game.refugeesText.text);
+
+        Assert.True(Play.Until(() => Play.Asking));
+        Dialog refused = Shown();
+        Play.Type("Refuse");
+        Transform road = Object.FindObjectOfType<ParallaxController>().layers[0].image.transform;
+        float x = road.localPosition.x;
+        Play.Frames(100);
+        Assert.DoesNotContain(refused.person, game.persons);
+        Assert.True(refused.transform.localPosition.x < game.peoplePosition);
+        Assert.NotEqual(x, road.localPosition.x);
+
+        Assert.True(Play.Until(() => Object.FindObjectOfType<ParallaxController>().canEnd, frames: 100000));
+        Assert.Equal(10, Play.Text.Split("[Refuse]").Length - 1);
+    }
+
+    [Fact]
+    public void ResourceChangesShowTheNumbersAndAFeedbackThatRisesAndGoes() {
+        Play.Scene(2);
+        GameManager game = Play.Game;
+        game.ChangeResources(3, 2, -1);
+        game.UpdateResources();
+        Assert.Equal(new[] { "19", "5", "7" }, new[] { game.foodText.text, game.refugeesText.text, game.happinessText.text });
+        Play.Frames(2);
+        Assert.Contains("Change: +3\nChange: +2\nChange: -1", Play.Text.ReplaceLineEndings("\n"));
+        Transform foodPanel = game.foodText.transform.parent;
+        Assert.Equal(2, foodPanel.Cast<Transform>().Count());
+        Play.Frames(150);
+        Assert.Single(foodPanel.Cast<Transform>());
+    }
+
+    [Fact]
+    public void TheCookAndTheLawyerReactToLowFoodAndMorale() {
+        Play.Scene(2);
+        GameManager game = Play.Game;
+        DialogManager talks = Object.FindObjectOfType<DialogManager>();
+        Dialog cook = talks.cookBellowDialog.person.GetComponent<Dialog>();
+        game.AddPerson(cook.person, cook);
+        game.AddPerson(game.lawyer.person, game.lawyer);
+        game.currentFood = 2;
+        game.ChangeResources(0, 0, -4);
+        Assert.True(Play.Until(() => Play.Text.Contains("Change: +6")));
+        Assert.Contains("Line: Food is short.", Play.Text);
+        Assert.True(Play.Until(() => game.persons.Count == 0));
+        Assert.Contains("Line: Whoever wants to, follow me.", Play.Text);
+    }
+
+    [Fact]
+    public void LosingFreezesShowsTheEndAndItsButtonsLeadToANewGameOrOut() {
+        Play.Scene(2);
+        Play.Game.ChangeResources(0, 0, -8);
+        Assert.True(Play.Until(() => Play.Text.Contains("[Exit]")));
+        Assert.Equal(0f, Time.timeScale);
+        Assert.Contains("End: Morale is gone", Play.Text);
+
+        Engine.Type("Main menu");
+        Assert.True(Play.Until(() => Object.FindObjectOfType<MainMenu>() != null, frames: 5));
+        Engine.Type("Return");
+        Assert.True(Play.Until(() => Play.Game?.currentFood == 14));
+
+        Play.Game.ChangeResources(0, 0, -8);
+        Assert.True(Play.Until(() => Play.Text.EndsWith("[Exit]\n")));
+        Engine.Type("Exit");
+        Assert.True(Play.Until(() => Engine.quit, frames: 3));
+    }
+
+    [Fact]
+    public void TheRoadLoopsToItsEndAndTheEndingLeadsToTheCreditsAndTheMenu() {
+        Play.Scene(2);
+        GameManager game = Play.Game;
+        game.GetToken();
+        for (int i = 0; i < 10; i++) {
+            game.RemoveToEnd();
+        }
+        Assert.True(Play.Until(() => Play.Text.Contains("Ending: The group crossed.")));
+        Assert.Contains(Object.FindObjectOfType<ParallaxController>().layers.Take(2),
+            l => l.image.GetComponentInChildren<Animator>().GetComponentsInChildren<Transform>().All(t => t.gameObject.activeSelf));
+        Assert.True(Play.Until(() => Object.FindObjectOfType<MainMenu>() != null));
+        Assert.Contains("Credits: Thank you for playing", Play.Text);
+    }
+
+    [Fact]
+    public void HoveringAButtonPlaysTheHighlightSoundAndClickingItTheClickSound() {
+        Play.Scene(2);
+        Assert.True(Play.Until(() => Play.Talking));
+        int before = Play.Text.Length;
+        Engine.Type("Continue");
+        Engine.Frame();
+        Assert.Matches("^♪ highlight\\s+(.*\\s+)*♪ click", Play.Text.Substring(before));
+    }
+}
+
+/// <summary>
+/// The rules that the jobs rest on.
+/// </summary>
+public class RuleTests {
+    [Fact]
+    public void ChangeResourcesChargesAFoodShortfallDoubleAndTheLawyerLeadsAtMostEveryoneAway() {
+        Play.Scene(2);
+        GameManager game = Play.Game;
+        game.currentFood = 3;
+        game.ChangeResources(-5, 0, 0);
+        game.UpdateResources();
+        Assert.Equal("0", game.foodText.text);
+        Assert.Equal("4", game.happinessText.text);
+
+        foreach (Dialog dialog in new[] { game.medic, game.lawyer, game.oldman, game.terrorist }) {
+            game.AddPerson(dialog.person, dialog);
+        }
+        game.ChangeResources(0, 5, 0, trigger: true);
+        game.UpdateResources();
+        Assert.Empty(game.persons);
+        Assert.Empty(game.personsDialog);
+        Assert.Equal("0", game.refugeesText.text);
+    }
+
+    [Fact]
+    public void AMealShortfallLowersMoraleOneForOneAndFoodStaysAtZero() {
+        Play.Scene(2);
+        GameManager game = Play.Game;
+        game.currentFood = 1;
+        Assert.True(Play.Until(() => game.foodText.text == "0"));
+        Assert.Equal("7", game.happinessText.text);
+    }
+
+    [Fact]
+    public void TheTurnLoopWaitsWhileATokenIsHeldAndATutorialTalkPastTheSecondReleasesItsOwn() {
+        Play.Scene(2);
+        GameManager game = Play.Game;
+        game.GetToken();
+        Play.Frames(500);
+        Assert.DoesNotContain("\n1\n", Play.Text.ReplaceLineEndings("\n"));
+        game.ReleaseToken();
+        Assert.True(Play.Until(() => Play.Text.ReplaceLineEndings("\n").Contains("\n1\n"), frames: 5));
+
+        typeof(GameManager).GetField("indexx", BindingFlags.Instance | BindingFlags.NonPublic).SetValue(game, 2);
+        typeof(GameManager).GetMethod("StartInnerTalk", BindingFlags.Instance | BindingFlags.NonPublic).Invoke(game, null);
+        Assert.False(Play.Talking);
+        Assert.True(Play.Until(() => Play.Text.ReplaceLineEndings("\n").Contains("\n3\n"), frames: 700));
+    }
+
+    [Fact]
+    public void TheEndingGoesToTheTerroristThenThePhotographerThenThePolitician() {
+        string[] endings = { "Ending: The quiet man", "Ending: The photographer's", "Ending: The politician's" };
+        for (int first = 0; first < 3; first++) {
+            Play.Scene(2);
+            GameManager game = Play.Game;
+            game.GetToken();
+            foreach (Dialog dialog in new[] { game.terrorist, game.photographer, game.politc }.Skip(first)) {
+                game.AddPerson(dialog.person, dialog);
+            }
+            game.ConfirmEnd();
+            Assert.True(Play.Until(() => Play.Text.Contains("Ending:")));
+            Assert.Contains(endings[first], Play.Text);
+        }
+    }
+
+    [Fact]
+    public void EachOfTheCooksTwoLimitsReactsOnce() {
+        Play.Scene(2);
+        GameManager game = Play.Game;
+        DialogManager talks = Object.FindObjectOfType<DialogManager>();
+        Dialog cook = talks.cookBellowDialog.person.GetComponent<Dialog>();
+        game.AddPerson(cook.person, cook);
+        game.currentFood = 2;
+        Assert.True(Play.Until(() => Play.Text.Contains("Food is short")));
+        game.currentFood = 30;
+        Assert.True(Play.Until(() => Play.Text.Contains("Tonight we feast")));
+        game.currentFood = 2;
+        Play.Frames(3000);
+        Assert.Single(Play.Text.Split("Food is short").Skip(1));
+        Assert.Single(Play.Text.Split("Tonight we feast").Skip(1));
+    }
+
+    [Fact]
+    public void TheUnemployedsSecondTalkIsGoodWithTheMedicAndCostsTheOldManWithout() {
+        foreach (bool medic in new[] { true, false }) {
+            Play.Scene(2);
+            GameManager game = Play.Game;
+            DialogManager talks = Object.FindObjectOfType<DialogManager>();
+            Dialog unemployed = talks.unemployedDialog.person.GetComponent<Dialog>();
+            foreach (Dialog dialog in medic ? new[] { unemployed, game.oldman, game.medic } : new[] { unemployed, game.oldman }) {
+                game.AddPerson(dialog.person, dialog);
+            }
+            game.currentFood = 3;
+            Assert.True(Play.Until(() => Play.Text.Contains(medic ? "The medic cared" : "the old man did not wake up") && !Play.Talking));
+            Assert.Equal(medic, game.HasPerson(game.oldman.person));
+        }
+    }
+}
