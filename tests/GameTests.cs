@@ -110,6 +110,9 @@ public class JobTests {
         Assert.True(Play.Until(() => Play.Text.Contains("[Exit]")));
         Assert.Equal(0f, Time.timeScale);
         Assert.Contains("End: Morale is gone", Play.Text);
+        int frozen = Play.Text.Length;
+        Play.Frames(500);
+        Assert.DoesNotContain("Food:", Play.Text.Substring(frozen));
 
         Engine.Type("Main menu");
         Assert.True(Play.Until(() => Object.FindObjectOfType<MainMenu>() != null, frames: 5));
@@ -215,19 +218,19 @@ public class RuleTests {
 
     [Fact]
     public void EachOfTheCooksTwoLimitsReactsOnce() {
-        Play.Scene(2);
-        GameManager game = Play.Game;
-        DialogManager talks = Object.FindObjectOfType<DialogManager>();
-        Dialog cook = talks.cookBellowDialog.person.GetComponent<Dialog>();
-        game.AddPerson(cook.person, cook);
-        game.currentFood = 2;
-        Assert.True(Play.Until(() => Play.Text.Contains("Food is short")));
-        game.currentFood = 30;
-        Assert.True(Play.Until(() => Play.Text.Contains("Tonight we feast")));
-        game.currentFood = 2;
-        Play.Frames(3000);
-        Assert.Single(Play.Text.Split("Food is short").Skip(1));
-        Assert.Single(Play.Text.Split("Tonight we feast").Skip(1));
+        foreach (int food in new[] { 2, 40 }) {
+            Play.Scene(2);
+            GameManager game = Play.Game;
+            DialogManager talks = Object.FindObjectOfType<DialogManager>();
+            Dialog cook = talks.cookBellowDialog.person.GetComponent<Dialog>();
+            game.AddPerson(cook.person, cook);
+            string line = food < 5 ? "Food is short" : "Tonight we feast";
+            game.currentFood = food;
+            Assert.True(Play.Until(() => Play.Text.Contains(line) && !Play.Talking));
+            game.currentFood = food;
+            Play.Frames(2000);
+            Assert.Single(Play.Text.Split(line).Skip(1));
+        }
     }
 
     [Fact]
