@@ -294,9 +294,9 @@ public class GameManager : MonoBehaviour
 		yield return muvuca.DOLocalMoveX(1200f, (1200 - muvuca.localPosition.x)/300f).SetEase(Ease.Linear).OnUpdate(() => {
 			if (!once)
 			{
-				// A ±2 window around 70 catches the frame when the group passes the main
-				// character. The once flag keeps it from firing again.
-				if (Mathf.Abs(muvuca.localPosition.x - 70f) < 2f)
+				// The first frame at or past 70 catches the group passing the main character. The
+				// once flag keeps it from firing again.
+				if (muvuca.localPosition.x >= 70f)
 				{
 					once = true;
 
@@ -363,7 +363,7 @@ public class GameManager : MonoBehaviour
 		rt.GetComponent<Animator>().SetTrigger ("walk");
 		rt.GetComponent<Animator>().speed = 1f;
 
-		rt.DOLocalMoveX(800f, (800 - rt.localPosition.x)/180f).SetEase(Ease.Linear).WaitForCompletion();
+		yield return rt.DOLocalMoveX(800f, (800 - rt.localPosition.x)/180f).SetEase(Ease.Linear).WaitForCompletion();
 		// tchau tchau
 
 		yield return new WaitForSeconds (0.5f);
@@ -650,6 +650,7 @@ public class GameManager : MonoBehaviour
 			List<Dialog> toBeRemoved = new List<Dialog> ();
 			toBeRemoved.Add (personsDialog[lawyIdx]);
 			personsDialog.Remove (personsDialog[lawyIdx]);
+			onTurnTriggerEnd -= persons[lawyIdx].Trigger;
 			persons.Remove (persons[lawyIdx]);
 
 			for (int i = 0; i < refugees; i++)

@@ -67,11 +67,14 @@ public class ParallaxController : MonoBehaviour {
                             mod.x = mod.x + layers[index - 1].image.rectTransform.sizeDelta.x - 5f;
                             currentLayer.image.rectTransform.localPosition = mod;
                         }
-                        // The looped tween restarts from this hopped x on every cycle, so it keeps
-                        // the same spacing to its partner.
+                        // Each cycle of the looped tween restarts just behind the partner again
+                        // (index ^ 1), so the spacing can't drift.
                         currentLayer.tween = currentLayer.image.rectTransform.DOLocalMoveX(currentLayer.endingPosition,
                         (currentLayer.image.rectTransform.localPosition.x - currentLayer.endingPosition) / currentLayer.speed, false).SetLoops(-1, LoopType.Restart).SetEase(Ease.Linear).OnStepComplete(
                             () => {
+                                Vector3 behind = layers[index ^ 1].image.rectTransform.localPosition;
+                                behind.x += layers[index ^ 1].image.rectTransform.sizeDelta.x - 5f;
+                                currentLayer.tween.ChangeStartValue(behind, (behind.x - currentLayer.endingPosition) / currentLayer.speed);
                                 // The shared field lets only the first of strips 0 and 1 to wrap
                                 // after canEnd carry the ending. Its Animator object's children
                                 // are then shown.
@@ -85,10 +88,11 @@ public class ParallaxController : MonoBehaviour {
                                 }
                             }).OnUpdate(() => {
                                 if (currentLayer.once) {
-                                    // When the marked strip comes within 2 of the centre,
-                                    // everything pauses and the end is confirmed once. Stop halts
-                                    // further updates.
-                                    if (Mathf.Abs(currentLayer.image.rectTransform.localPosition.x) < 2f) {
+                                    // On the first frame the marked strip reaches or passes the
+                                    // centre, everything pauses and the end is confirmed once.
+                                    // Stop halts further updates.
+                                    if (currentLayer.image.rectTransform.localPosition.x <= 0f) {
+                                        currentLayer.once = false;
                                         Stop();
                                         FindObjectOfType<GameManager>().ConfirmEnd();
                                     }
@@ -112,7 +116,11 @@ public class ParallaxController : MonoBehaviour {
                             currentLayer.image.rectTransform.localPosition = mod;
                         }
                         currentLayer.tween = currentLayer.image.rectTransform.DOLocalMoveX(currentLayer.endingPosition,
-                        (currentLayer.image.rectTransform.localPosition.x - currentLayer.endingPosition) / currentLayer.speed, false).SetLoops(-1, LoopType.Restart).SetEase(Ease.Linear);
+                        (currentLayer.image.rectTransform.localPosition.x - currentLayer.endingPosition) / currentLayer.speed, false).SetLoops(-1, LoopType.Restart).SetEase(Ease.Linear).OnStepComplete(() => {
+                            Vector3 behind = layers[index ^ 1].image.rectTransform.localPosition;
+                            behind.x += layers[index ^ 1].image.rectTransform.sizeDelta.x - 5f;
+                            currentLayer.tween.ChangeStartValue(behind, (behind.x - currentLayer.endingPosition) / currentLayer.speed);
+                        });
                     }).SetEase(Ease.Linear);
             }
         }

@@ -19,9 +19,10 @@ namespace DG.Tweening {
 
     public class Tweener {
         internal readonly Component target;
-        internal readonly float duration;
-        readonly Func<Action<float>> begin;
+        internal float duration;
+        readonly Func<object, Action<float>> begin;
         Action<float> apply;
+        object startValue;
         float elapsed;
         internal int loops = 1;
         internal bool unscaled;
@@ -31,8 +32,11 @@ namespace DG.Tweening {
         internal Action onUpdate;
         internal Action onStepComplete;
 
-        /// <summary>begin reads the start value on the first tick and gives the step for a progress from 0 to 1.</summary>
-        internal Tweener(Component target, float duration, Func<Action<float>> begin) {
+        /// <summary>
+        /// begin takes the start value, or reads it from the target when that is null, and gives
+        /// the step for a progress from 0 to 1.
+        /// </summary>
+        internal Tweener(Component target, float duration, Func<object, Action<float>> begin) {
             this.target = target;
             this.duration = duration;
             this.begin = begin;
@@ -43,7 +47,7 @@ namespace DG.Tweening {
             if (!active || paused) {
                 return;
             }
-            apply ??= begin();
+            apply ??= begin(startValue);
             elapsed += unscaled ? Time.unscaledDeltaTime : Time.deltaTime;
             bool cycleEnd = elapsed >= duration;
             apply(cycleEnd ? 1f : elapsed / duration);
@@ -58,6 +62,18 @@ namespace DG.Tweening {
             }
             active = false;
             onComplete?.Invoke();
+        }
+
+        /// <summary>Sets a new start value and duration, and rewinds the tween to that start.</summary>
+        public Tweener ChangeStartValue(object newStartValue, float newDuration = -1f) {
+            startValue = newStartValue;
+            if (newDuration > 0f) {
+                duration = newDuration;
+            }
+            elapsed = 0f;
+            apply = begin(startValue);
+            apply(0f);
+            return this;
         }
     }
 
@@ -79,34 +95,34 @@ namespace DG.Tweening {
 
     public static class DOTween {
         public static Tweener To(Action<float> setter, float startValue, float endValue, float duration) {
-            return new Tweener(null, duration, () => p => setter(startValue + (endValue - startValue) * p));
+            return new Tweener(null, duration, _ => p => setter(startValue + (endValue - startValue) * p));
         }
     }
 
     public static class ShortcutExtensions {
         public static Tweener DOLocalMoveX(this Transform target, float endValue, float duration, bool snapping = false) {
-            return new Tweener(target, duration, () => {
-                float start = target.localPosition.x;
+            return new Tweener(target, duration, from => {
+                float start = from is Vector3 value ? value.x : target.localPosition.x;
                 return p => target.localPosition = new Vector3(start + (endValue - start) * p, target.localPosition.y, target.localPosition.z);
             });
         }
 
         public static Tweener DOLocalMoveY(this Transform target, float endValue, float duration, bool snapping = false) {
-            return new Tweener(target, duration, () => {
+            return new Tweener(target, duration, _ => {
                 float start = target.localPosition.y;
                 return p => target.localPosition = new Vector3(target.localPosition.x, start + (endValue - start) * p, target.localPosition.z);
             });
         }
 
         public static Tweener DOColor(this Graphic target, Color endValue, float duration) {
-            return new Tweener(target, duration, () => {
+            return new Tweener(target, duration, _ => {
                 Color s = target.color;
                 return p => target.color = new Color(s.r + (endValue.r - s.r) * p, s.g + (endValue.g - s.g) * p, s.b + (endValue.b - s.b) * p, s.a + (endValue.a - s.a) * p);
             });
         }
 
         public static Tweener DOFade(this Graphic target, float endValue, float duration) {
-            return new Tweener(target, duration, () => {
+            return new Tweener(target, duration, _ => {
                 float start = target.color.a;
                 return p => target.color = new Color(target.color.r, target.color.g, target.color.b, start + (endValue - start) * p);
             });
@@ -143,7 +159,7 @@ namespace DG.Tweening {
             return tween;
         }
 
-        /// <summary>-1 loops forever; each cycle restarts from the first cycle's start value.</summary>
+        /// <summary>-1 loops forever; each cycle restarts from the start value.</summary>
         public static Tweener SetLoops(this Tweener tween, int loops, LoopType loopType) {
             if (tween != null) {
                 tween.loops = loops;

@@ -1,6 +1,7 @@
 using System.Linq;
 using System.Reflection;
 using UnityEngine;
+using UnityEngine.UI;
 using Xunit;
 
 /// <summary>
@@ -127,17 +128,40 @@ public class JobTests {
 
     [Fact]
     public void TheRoadLoopsToItsEndAndTheEndingLeadsToTheCreditsAndTheMenu() {
-        Play.Scene(2);
-        GameManager game = Play.Game;
-        game.GetToken();
-        for (int i = 0; i < 10; i++) {
-            game.RemoveToEnd();
+        // A time scale of 4.5 plays frames of 1/22 s, where the road moves 8.6 a frame and the
+        // group 13.5; the ending still comes as soon in game time as at 100 frames a second.
+        float? took = null;
+        foreach (float timeScale in new[] { 1f, 4.5f }) {
+            Play.Scene(2);
+            Time.timeScale = timeScale;
+            GameManager game = Play.Game;
+            game.GetToken();
+            for (int i = 0; i < 10; i++) {
+                game.RemoveToEnd();
+            }
+            int begun = Engine.frameCount;
+            Assert.True(Play.Until(() => Play.Text.Contains("Ending: The group crossed.")));
+            took ??= (Engine.frameCount - begun) * Time.deltaTime;
+            Assert.InRange((Engine.frameCount - begun) * Time.deltaTime, took.Value - 1f, took.Value + 1f);
+            Assert.Contains(Object.FindObjectOfType<ParallaxController>().layers.Take(2),
+                l => l.image.GetComponentInChildren<Animator>().GetComponentsInChildren<Transform>().All(t => t.gameObject.activeSelf));
+            Assert.True(Play.Until(() => Object.FindObjectOfType<MainMenu>() != null));
+            Assert.Contains("Credits: Thank you for playing", Play.Text);
         }
-        Assert.True(Play.Until(() => Play.Text.Contains("Ending: The group crossed.")));
-        Assert.Contains(Object.FindObjectOfType<ParallaxController>().layers.Take(2),
-            l => l.image.GetComponentInChildren<Animator>().GetComponentsInChildren<Transform>().All(t => t.gameObject.activeSelf));
-        Assert.True(Play.Until(() => Object.FindObjectOfType<MainMenu>() != null));
-        Assert.Contains("Credits: Thank you for playing", Play.Text);
+
+        // Strips laid edge to edge close up to the 5 of overlap and keep it, loop after loop.
+        Play.Scene(0);
+        ParallaxController strips = new GameObject("Strips").AddComponent<ParallaxController>();
+        strips.layers = new[] { 0f, 1920f, 0f, 1920f }.Select((x, i) => new LayerVelocity {
+            image = new GameObject("Strip").AddComponent<Image>(), speed = i < 2 ? 960f : 480f, startingPosition = x, endingPosition = -1920f
+        }).ToArray();
+        foreach (LayerVelocity strip in strips.layers) {
+            strip.image.rectTransform.sizeDelta = new Vector2(1920f, 1080f);
+        }
+        Play.Frames(8000);
+        float Spacing(int pair) => Mathf.Abs(strips.layers[pair].image.rectTransform.localPosition.x - strips.layers[pair + 1].image.rectTransform.localPosition.x);
+        Assert.InRange(Spacing(0), 1915f - 10f, 1915f + 10f);
+        Assert.InRange(Spacing(2), 1915f - 5f, 1915f + 5f);
     }
 
     [Fact]
@@ -173,6 +197,8 @@ public class RuleTests {
         Assert.Empty(game.persons);
         Assert.Empty(game.personsDialog);
         Assert.Equal("0", game.refugeesText.text);
+        game.AddPerson(game.medic.person, game.medic);
+        Assert.Equal(game.persons.Count, game.InvocationLength());
     }
 
     [Fact]
