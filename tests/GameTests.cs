@@ -141,8 +141,9 @@ public class JobTests {
             }
             int begun = Engine.frameCount;
             Assert.True(Play.Until(() => Play.Text.Contains("Ending: The group crossed.")));
-            took ??= (Engine.frameCount - begun) * Time.deltaTime;
-            Assert.InRange((Engine.frameCount - begun) * Time.deltaTime, took.Value - 1f, took.Value + 1f);
+            float seconds = (Engine.frameCount - begun) * Time.deltaTime;
+            took ??= seconds;
+            Assert.InRange(seconds, took.Value - 1f, took.Value + 1f);
             Assert.Contains(Object.FindObjectOfType<ParallaxController>().layers.Take(2),
                 l => l.image.GetComponentInChildren<Animator>().GetComponentsInChildren<Transform>().All(t => t.gameObject.activeSelf));
             Assert.True(Play.Until(() => Object.FindObjectOfType<MainMenu>() != null));
