@@ -241,13 +241,13 @@ public class GameManager : MonoBehaviour
 
 		yield return rt.DOLocalMoveX(1600f, (1600 - rt.localPosition.x)/300f).SetEase(Ease.Linear).OnUpdate(() => {
 			// OnUpdate runs every frame. The flag makes the staged sequence start only once.
-			if (!oncee)
+			if (!politicOnce)
 			{
 				// The check uses a window rather than an exact value because the per-frame step at
 				// 300 units/s can skip over -20.
 				if (Mathf.Abs(rt.localPosition.x + 20f) < 10f)
 				{
-					oncee = true;
+					politicOnce = true;
 
 					mainChar.SetTrigger("sad");
 					child2.SetActive (true);
@@ -458,7 +458,7 @@ public class GameManager : MonoBehaviour
 		LoadingScreenManager.LoadScene (0);
 	}
 
-	bool oncee;
+	bool politicOnce;
 
 	bool once;
 
@@ -581,12 +581,12 @@ public class GameManager : MonoBehaviour
 		{
 			// Only two tutorial inner dialogs exist. The token is released at once so the turn is
 			// not blocked.
-			if (indexx >= 2) {
+			if (tutorialIndex >= 2) {
 				ReleaseToken();
 				return;
 			}
 
-			dialogManager.StartInnerDialog (tutorialInnerDialogs[indexx++]);
+			dialogManager.StartInnerDialog (tutorialInnerDialogs[tutorialIndex++]);
 		}
 		else
 		{
@@ -599,7 +599,7 @@ public class GameManager : MonoBehaviour
 		}
 	}
 
-	int indexx;
+	int tutorialIndex;
 
 	public void UpdateResources ()
 	{
@@ -645,13 +645,13 @@ public class GameManager : MonoBehaviour
 			var ft = Instantiate(feedbackText, refugeesParent).GetComponent<FeedbackText> ();
 			ft.value = -refugees;
 
-			var lawyIdx = Array.IndexOf(personsDialog.ToArray(), lawyer);
+			var lawyerIndex = Array.IndexOf(personsDialog.ToArray(), lawyer);
 
 			List<Dialog> toBeRemoved = new List<Dialog> ();
-			toBeRemoved.Add (personsDialog[lawyIdx]);
-			personsDialog.Remove (personsDialog[lawyIdx]);
-			onTurnTriggerEnd -= persons[lawyIdx].Trigger;
-			persons.Remove (persons[lawyIdx]);
+			toBeRemoved.Add (personsDialog[lawyerIndex]);
+			personsDialog.Remove (personsDialog[lawyerIndex]);
+			onTurnTriggerEnd -= persons[lawyerIndex].Trigger;
+			persons.Remove (persons[lawyerIndex]);
 
 			for (int i = 0; i < refugees; i++)
 			{

@@ -221,7 +221,7 @@ public class RuleTests {
         game.ReleaseToken();
         Assert.True(Play.Until(() => Play.Text.ReplaceLineEndings("\n").Contains("\n1\n"), frames: 5));
 
-        typeof(GameManager).GetField("indexx", BindingFlags.Instance | BindingFlags.NonPublic).SetValue(game, 2);
+        typeof(GameManager).GetField("tutorialIndex", BindingFlags.Instance | BindingFlags.NonPublic).SetValue(game, 2);
         typeof(GameManager).GetMethod("StartInnerTalk", BindingFlags.Instance | BindingFlags.NonPublic).Invoke(game, null);
         Assert.False(Play.Talking);
         Assert.True(Play.Until(() => Play.Text.ReplaceLineEndings("\n").Contains("\n3\n"), frames: 700));
