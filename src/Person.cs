@@ -88,8 +88,8 @@ public class Person : MonoBehaviour {
             gameManager.GetToken();
             gameManager.onTurnTriggerEnd -= CookBellowTurn;
             FindObjectOfType<ParallaxController>().Stop();
-            DialogManager dialog = FindObjectOfType<DialogManager>();
-            dialog.StartTriggerDialog(dialog.cookBellowDialog);
+            DialogManager dialogManager = FindObjectOfType<DialogManager>();
+            dialogManager.StartTriggerDialog(dialogManager.cookBellowDialog);
         }
         cookTurns--;
     }
@@ -99,8 +99,8 @@ public class Person : MonoBehaviour {
             gameManager.GetToken();
             gameManager.onTurnTriggerEnd -= CookAboveTurn;
             FindObjectOfType<ParallaxController>().Stop();
-            DialogManager dialog = FindObjectOfType<DialogManager>();
-            dialog.StartTriggerDialog(dialog.cookAboveDialog);
+            DialogManager dialogManager = FindObjectOfType<DialogManager>();
+            dialogManager.StartTriggerDialog(dialogManager.cookAboveDialog);
         }
         cookTurns--;
     }
@@ -122,8 +122,8 @@ public class Person : MonoBehaviour {
             gameManager.onTurnTriggerEnd -= LawyerTrigger;
             gameManager.onTurnTriggerEnd -= Trigger;
             FindObjectOfType<ParallaxController>().Stop();
-            DialogManager dialog = FindObjectOfType<DialogManager>();
-            dialog.StartTriggerDialog(dialog.lawyerDialog);
+            DialogManager dialogManager = FindObjectOfType<DialogManager>();
+            dialogManager.StartTriggerDialog(dialogManager.lawyerDialog);
         }
         lawyerTurns--;
     }
@@ -146,8 +146,8 @@ public class Person : MonoBehaviour {
             gameManager.onTurnTriggerEnd -= UnemployedTrigger;
             canStart = true;
             FindObjectOfType<ParallaxController>().Stop();
-            DialogManager dialog = FindObjectOfType<DialogManager>();
-            dialog.StartTriggerDialog(dialog.unemployedDialog);
+            DialogManager dialogManager = FindObjectOfType<DialogManager>();
+            dialogManager.StartTriggerDialog(dialogManager.unemployedDialog);
         }
         unemployedTurns--;
     }
@@ -157,13 +157,13 @@ public class Person : MonoBehaviour {
             gameManager.GetToken();
             gameManager.onTurnTriggerEnd -= UnemployedTrigger2;
             FindObjectOfType<ParallaxController>().Stop();
-            DialogManager dialog = FindObjectOfType<DialogManager>();
+            DialogManager dialogManager = FindObjectOfType<DialogManager>();
             // The outcome depends on whether the medic's person is still present when the dialog
             // fires.
             if (gameManager.HasPerson(gameManager.medic.person)) {
-                dialog.StartTriggerDialog(dialog.unemployedDialogGood);
+                dialogManager.StartTriggerDialog(dialogManager.unemployedDialogGood);
             } else {
-                dialog.StartTriggerDialog(dialog.unemployedDialogBad);
+                dialogManager.StartTriggerDialog(dialogManager.unemployedDialogBad);
             }
         }
         unemployedTurns--;
