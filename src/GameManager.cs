@@ -537,8 +537,6 @@ public class GameManager : MonoBehaviour
 
 		allGenericDialog = genericGo.GetComponentsInChildren <Dialog>().ToList();
 
-		System.Random rnd = new System.Random();
-
 		// Picks 6 distinct non-generic dialogs by removing each pick from allDialogs. allDialogs
 		// must hold at least 6 entries or indexing fails.
 		for (int i = 0; i < 6; i++)
@@ -645,7 +643,7 @@ public class GameManager : MonoBehaviour
 			var ft = Instantiate(feedbackText, refugeesParent).GetComponent<FeedbackText> ();
 			ft.value = -refugees;
 
-			var lawyerIndex = Array.IndexOf(personsDialog.ToArray(), lawyer);
+			var lawyerIndex = personsDialog.IndexOf(lawyer);
 
 			List<Dialog> toBeRemoved = new List<Dialog> ();
 			toBeRemoved.Add (personsDialog[lawyerIndex]);
@@ -678,10 +676,10 @@ public class GameManager : MonoBehaviour
 					img.DOColor (Color.gray, 1f);
 				}
 
-				rect.GetComponent<RectTransform>().DOKill();
+				rect.DOKill();
 
 				// Leaving speed is fixed at 60 units/s toward leavePartyPosition.
-				rect.GetComponent<RectTransform>().DOLocalMoveX (dm.leavePartyPosition, (rect.localPosition.x - dm.leavePartyPosition)/60f).SetEase(Ease.Linear);
+				rect.DOLocalMoveX (dm.leavePartyPosition, (rect.localPosition.x - dm.leavePartyPosition)/60f).SetEase(Ease.Linear);
 			}
 		}
 		currentHappiness += happiness;
@@ -740,9 +738,9 @@ public class GameManager : MonoBehaviour
 
 		oldman.GetComponent<Animator>().SetTrigger ("stay");
 
-		rect.GetComponent<RectTransform>().DOKill();
+		rect.DOKill();
 
-		rect.GetComponent<RectTransform>().DOLocalMoveX (dm.leavePartyPosition, (rect.localPosition.x - dm.leavePartyPosition)/60f).SetEase(Ease.Linear);
+		rect.DOLocalMoveX (dm.leavePartyPosition, (rect.localPosition.x - dm.leavePartyPosition)/60f).SetEase(Ease.Linear);
 	}
 
 	IEnumerator showPeople ()

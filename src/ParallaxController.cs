@@ -53,8 +53,6 @@ public class ParallaxController : MonoBehaviour {
                     currentLayer.image.rectTransform.DOLocalMoveX(currentLayer.endingPosition,
                     (currentLayer.image.rectTransform.localPosition.x - currentLayer.endingPosition) / currentLayer.speed, false).OnComplete(() => {
                         int index = Array.FindIndex(layers, x => x == currentLayer);
-                        Vector3 localPos = currentLayer.image.rectTransform.localPosition;
-                        localPos.x = currentLayer.replayPosition;
                         // This hops the strip to just behind its partner, overlapping by 5 to hide
                         // the seam. For example, with the partner at x = -100 and 1920 wide, the
                         // strip lands at 1815.
@@ -104,8 +102,6 @@ public class ParallaxController : MonoBehaviour {
                     currentLayer.image.rectTransform.DOLocalMoveX(currentLayer.endingPosition,
                     (currentLayer.image.rectTransform.localPosition.x - currentLayer.endingPosition) / currentLayer.speed, false).OnComplete(() => {
                         int index = Array.FindIndex(layers, x => x == currentLayer);
-                        Vector3 localPos = currentLayer.image.rectTransform.localPosition;
-                        localPos.x = currentLayer.replayPosition;
                         if (index % 2 == 0) {
                             Vector3 mod = layers[index + 1].image.rectTransform.localPosition;
                             mod.x = mod.x + layers[index + 1].image.rectTransform.sizeDelta.x - 5f;
