@@ -65,14 +65,10 @@ public class ParallaxController : MonoBehaviour {
                             mod.x = mod.x + layers[index - 1].image.rectTransform.sizeDelta.x - 5f;
                             currentLayer.image.rectTransform.localPosition = mod;
                         }
-                        // Each cycle of the looped tween restarts just behind the partner again
-                        // (index ^ 1), so the spacing can't drift.
                         currentLayer.tween = currentLayer.image.rectTransform.DOLocalMoveX(currentLayer.endingPosition,
                         (currentLayer.image.rectTransform.localPosition.x - currentLayer.endingPosition) / currentLayer.speed, false).SetLoops(-1, LoopType.Restart).SetEase(Ease.Linear).OnStepComplete(
                             () => {
-                                Vector3 behind = layers[index ^ 1].image.rectTransform.localPosition;
-                                behind.x += layers[index ^ 1].image.rectTransform.sizeDelta.x - 5f;
-                                currentLayer.tween.ChangeStartValue(behind, (behind.x - currentLayer.endingPosition) / currentLayer.speed);
+                                RestartBehindPartner(currentLayer, index);
                                 // The shared field lets only the first of strips 0 and 1 to wrap
                                 // after canEnd carry the ending. Its Animator object's children
                                 // are then shown.
@@ -112,14 +108,20 @@ public class ParallaxController : MonoBehaviour {
                             currentLayer.image.rectTransform.localPosition = mod;
                         }
                         currentLayer.tween = currentLayer.image.rectTransform.DOLocalMoveX(currentLayer.endingPosition,
-                        (currentLayer.image.rectTransform.localPosition.x - currentLayer.endingPosition) / currentLayer.speed, false).SetLoops(-1, LoopType.Restart).SetEase(Ease.Linear).OnStepComplete(() => {
-                            Vector3 behind = layers[index ^ 1].image.rectTransform.localPosition;
-                            behind.x += layers[index ^ 1].image.rectTransform.sizeDelta.x - 5f;
-                            currentLayer.tween.ChangeStartValue(behind, (behind.x - currentLayer.endingPosition) / currentLayer.speed);
-                        });
+                        (currentLayer.image.rectTransform.localPosition.x - currentLayer.endingPosition) / currentLayer.speed, false).SetLoops(-1, LoopType.Restart).SetEase(Ease.Linear).OnStepComplete(() => RestartBehindPartner(currentLayer, index));
                     }).SetEase(Ease.Linear);
             }
         }
+    }
+
+    /// <summary>
+    /// Each cycle of a looped strip restarts just behind its partner (index ^ 1), so the spacing
+    /// can't drift.
+    /// </summary>
+    private void RestartBehindPartner(LayerVelocity layer, int index) {
+        Vector3 behind = layers[index ^ 1].image.rectTransform.localPosition;
+        behind.x += layers[index ^ 1].image.rectTransform.sizeDelta.x - 5f;
+        layer.tween.ChangeStartValue(behind, (behind.x - layer.endingPosition) / layer.speed);
     }
 
     /// <summary>
