@@ -22,7 +22,6 @@ namespace DG.Tweening {
         internal float duration;
         readonly Func<object, Action<float>> begin;
         Action<float> apply;
-        object startValue;
         float elapsed;
         internal int loops = 1;
         internal bool unscaled;
@@ -47,7 +46,7 @@ namespace DG.Tweening {
             if (!active || paused) {
                 return;
             }
-            apply ??= begin(startValue);
+            apply ??= begin(null);
             elapsed += unscaled ? Time.unscaledDeltaTime : Time.deltaTime;
             bool cycleEnd = elapsed >= duration;
             apply(cycleEnd ? 1f : elapsed / duration);
@@ -66,12 +65,11 @@ namespace DG.Tweening {
 
         /// <summary>Sets a new start value and duration, and rewinds the tween to that start.</summary>
         public Tweener ChangeStartValue(object newStartValue, float newDuration = -1f) {
-            startValue = newStartValue;
             if (newDuration > 0f) {
                 duration = newDuration;
             }
             elapsed = 0f;
-            apply = begin(startValue);
+            apply = begin(newStartValue);
             apply(0f);
             return this;
         }
